@@ -1,0 +1,150 @@
+using DocabLogCollector;
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The machine the tests run on: a registry of their own, stubs/ on PATH, and both applications
+/// laid out as installed, where the program looks for them.
+/// </summary>
+static class Machine
+{
+    public static readonly string Root = Path.Combine(Path.GetTempPath(), "DocabLogCollector.Tests");
+    public static readonly string Stubs;
+    public static readonly string ClientKey = Common.x64Arch ? @"SOFTWARE\Wow6432Node\IXLARIO CORPORATION\DocodemoCabinetClient" : @"SOFTWARE\IXLARIO CORPORATION\DocodemoCabinetClient";
+    public const string ServerKey = @"SOFTWARE\IXLARIO CORPORATION\DocodemoCabinetServer";
+    // Under the test runner, Application names the assembly that asks; the program's own code asks here.
+    public static string ClientData => Path.Combine(Common.InstallLogPath, typeof(Common).Assembly.GetCustomAttribute<AssemblyProductAttribute>().Product);
+    public static string ServerData => Path.Combine(Common.InstallLogPath, "DocodemoCabinetServer");
+    public static string ClientProgram => Path.Combine(Root, "client");
+    public static string ServerProgram => Path.Combine(Root, "server");
+    public static string Output => Path.Combine(Root, "output");
+
+    static Machine()
+    {
+        // Read by Mono when the registry is first used.
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+            dir = dir.Parent;
+        Stubs = Path.Combine(dir.FullName, "stubs");
+        Environment.SetEnvironmentVariable("PATH", Stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+    }
+
+    /// <summary>
+    /// Both applications installed: registry keys with InstallPath and proxy settings, logs,
+    /// databases, install info, config files and install logs.
+    /// </summary>
+    public static void Install()
+    {
+        Uninstall();
+        using (var key = Registry.LocalMachine.CreateSubKey(ClientKey))
+        {
+            key.SetValue("InstallPath", ClientProgram);
+            key.SetValue("ProxyUserMode", 0, RegistryValueKind.DWord);
+            key.SetValue("ServerURL", "https://docab.example/");
+            using (var account = key.CreateSubKey("Account01"))
+                account.SetValue("UserName", "yamada");
+            using (var other = key.CreateSubKey("Window"))
+                other.SetValue("Width", 640, RegistryValueKind.DWord);
+        }
+        using (var key = Registry.LocalMachine.CreateSubKey(ServerKey))
+        {
+            key.SetValue("InstallPath", ServerProgram);
+            key.SetValue("Port", 8443, RegistryValueKind.DWord);
+        }
+        var uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+        foreach (var root in new[] { uninstall, @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall" })
+            using (var key = Registry.LocalMachine.CreateSubKey(root + @"\{0001}"))
+                key.SetValue("DisplayName", "Sample Viewer");
+
+        Write(Path.Combine(ClientData, "log", "client.log"), "client log");
+        Write(Path.Combine(ServerData, "log", "server.log"), "server log");
+        Write(Path.Combine(ClientData, "InstallInfo.DocabClient.xml"), "<InstallInfo />");
+        Write(Path.Combine(ServerData, "InstallInfo.DocabServer.xml"), "<InstallInfo />");
+        Write(Path.Combine(Common.InstallLogPath, "setup.log"), "install log");
+        Write(Path.Combine(ClientProgram, "DocodemoCabinet.exe.config"), "<configuration />");
+        Write(Path.Combine(ServerProgram, "DocodemoCabinetServer.exe.config"), "<configuration />");
+        Directory.CreateDirectory(Output);
+    }
+
+    public static void Uninstall()
+    {
+        Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
+        foreach (var dir in new[] { Common.InstallLogPath, ClientProgram, ServerProgram, Output })
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+    }
+
+    public static void Write(string path, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
+    }
+
+    public static void SetAppSettings(params string[] pairs)
+    {
+        var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            config.AppSettings.Settings.Remove(pairs[i]);
+            if (pairs[i + 1] != null)
+                config.AppSettings.Settings.Add(pairs[i], pairs[i + 1]);
+        }
+        config.Save();
+        ConfigurationManager.RefreshSection("appSettings");
+    }
+
+    /// <summary>A run's state as Initialize leaves it, with the run's work folder.</summary>
+    public static void StartRun()
+    {
+        Common.Initialize();
+        Assert.NotNull(Common.OutputPath);
+    }
+
+    public static string ReadLog() => File.ReadAllText(Common.LogFilePath);
+
+    public static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+    /// <summary>
+    /// Clicks a button as a user would. Each modal window that opens meanwhile is handed to
+    /// onDialog, and each message box is closed; their texts are returned.
+    /// </summary>
+    public static List<string> Click(Form form, string button, Action<Form> onDialog = null)
+    {
+        var messages = new List<string>();
+        var seen = new HashSet<Form>();
+        using (var timer = new Timer { Interval = 50 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal && seen.Add(f)).ToList())
+                {
+                    var text = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (text != null)
+                    {
+                        messages.Add((string)text.GetValue(open));
+                        open.Close();
+                    }
+                    else
+                    {
+                        // Posted, so that a window it opens in turn is met by a later tick.
+                        open.BeginInvoke(new Action(() => onDialog(open)));
+                    }
+                }
+            };
+            timer.Start();
+            ((Button)form.Controls[button]).PerformClick();
+        }
+        return messages;
+    }
+}
