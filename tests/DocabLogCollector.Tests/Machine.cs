@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -71,6 +72,10 @@ static class Machine
         Write(Path.Combine(ClientData, "InstallInfo.DocabClient.xml"), "<InstallInfo />");
         Write(Path.Combine(ServerData, "InstallInfo.DocabServer.xml"), "<InstallInfo />");
         Write(Path.Combine(Common.InstallLogPath, "setup.log"), "install log");
+        Sqlite(Path.Combine(ClientData, "docab.db"), "CREATE TABLE CLNT_OBJECT(ID); INSERT INTO CLNT_OBJECT VALUES (1), (2); " +
+            "CREATE TABLE JOBDATA(ID); CREATE TABLE NOTSYNCCABINET(ID); CREATE TABLE SEQUENCE(ID); CREATE TABLE SVR_OBJECT(ID);");
+        Sqlite(Path.Combine(ClientData, "Account.db"), "CREATE TABLE ACCOUNT(NAME, MAIL); INSERT INTO ACCOUNT VALUES ('yamada', 'yamada@example.jp');");
+        Sqlite(Path.Combine(ServerData, "server.db"), "CREATE TABLE CLNT_OBJECT(ID); CREATE TABLE SEQUENCE(ID); CREATE TABLE SVR_OBJECT(ID); CREATE TABLE SYNCCABINET(ID);");
         Write(Path.Combine(ClientProgram, "DocodemoCabinet.exe.config"), "<configuration />");
         Write(Path.Combine(ServerProgram, "DocodemoCabinetServer.exe.config"), "<configuration />");
         Directory.CreateDirectory(Output);
@@ -88,6 +93,12 @@ static class Machine
     {
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
+    }
+
+    public static void Sqlite(string file, string sql)
+    {
+        using (var process = System.Diagnostics.Process.Start("sqlite3", $"\"{file}\" \"{sql}\""))
+            process.WaitForExit();
     }
 
     public static void SetAppSettings(params string[] pairs)
@@ -110,10 +121,39 @@ static class Machine
         Assert.NotNull(Common.OutputPath);
     }
 
+    public static string ReadEntry(string zip, string name)
+    {
+        using (var archive = ZipFile.OpenRead(zip))
+        using (var reader = new StreamReader(archive.GetEntry(name).Open(), Common.SJIS))
+            return reader.ReadToEnd();
+    }
+
     public static string ReadLog() => File.ReadAllText(Common.LogFilePath);
 
     public static T Field<T>(object owner, string name) =>
         (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+    /// <summary>Chooses the output folder and the steps in 詳細設定.</summary>
+    public static void Choose(Form form, string folder, params string[] boxes)
+    {
+        Click(form, "btnDetails", dialog =>
+        {
+            foreach (var box in dialog.Controls.OfType<CheckBox>())
+                box.Checked = boxes.Contains(box.Name);
+            ((TextBox)dialog.Controls["txtOutput"]).Text = folder;
+            ((Button)dialog.Controls["btnOK"]).PerformClick();
+        });
+    }
+
+    /// <summary>Runs 収集開始 with the given steps into Output, and returns the zip it names.</summary>
+    public static string Collect(Form form, params string[] boxes)
+    {
+        Choose(form, Output, boxes);
+        var messages = Click(form, "btnStart");
+        var zip = Directory.GetFiles(Output, "*.zip").Single();
+        Assert.Equal(new[] { $"収集結果ファイル「{zip}」を作成しました。" }, messages);
+        return zip;
+    }
 
     /// <summary>
     /// Clicks a button as a user would. Each modal window that opens meanwhile is handed to
@@ -146,5 +186,23 @@ static class Machine
             ((Button)form.Controls[button]).PerformClick();
         }
         return messages;
+    }
+}
+
+/// <summary>A test with both applications installed and the main window open.</summary>
+public abstract class InstalledTest : IDisposable
+{
+    protected readonly MainForm form = new MainForm();
+
+    protected InstalledTest()
+    {
+        Machine.Install();
+        form.Show();
+    }
+
+    public void Dispose()
+    {
+        form.Dispose();
+        Machine.Uninstall();
     }
 }
