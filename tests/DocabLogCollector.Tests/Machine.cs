@@ -101,17 +101,19 @@ static class Machine
             process.WaitForExit();
     }
 
+    /// <summary>Sets (or, with null, removes) appSettings values in the running program.</summary>
     public static void SetAppSettings(params string[] pairs)
     {
-        var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+        // Mono's RefreshSection reads nothing again, so the configuration it holds is changed.
+        var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.NotNull(ConfigurationManager.AppSettings);
+        var settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(system)).AppSettings.Settings;
         for (int i = 0; i < pairs.Length; i += 2)
         {
-            config.AppSettings.Settings.Remove(pairs[i]);
+            settings.Remove(pairs[i]);
             if (pairs[i + 1] != null)
-                config.AppSettings.Settings.Add(pairs[i], pairs[i + 1]);
+                settings.Add(pairs[i], pairs[i + 1]);
         }
-        config.Save();
-        ConfigurationManager.RefreshSection("appSettings");
     }
 
     /// <summary>A run's state as Initialize leaves it, with the run's work folder.</summary>
@@ -200,7 +202,7 @@ public abstract class InstalledTest : IDisposable
         form.Show();
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         form.Dispose();
         Machine.Uninstall();
