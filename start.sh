@@ -5,6 +5,8 @@ set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 dotnet build "$here/src" -c Release -v quiet -nologo
 export PATH="$here/stubs:$PATH" MONO_IOMAP=all
+# Where the event log stand-in (stubs/advapi32.c) finds <name>.evtx.
+export EVENTLOG_DIR="${EVENTLOG_DIR:-/var/log/eventlog}"
 # The default output folder is the desktop folder.
 mkdir -p "$HOME/Desktop"
 # The stand-in for the diagnostic server, at the port that App.config's URLs name.

@@ -28,11 +28,14 @@ static class Machine
     public static string ClientProgram => Path.Combine(Root, "client");
     public static string ServerProgram => Path.Combine(Root, "server");
     public static string Output => Path.Combine(Root, "output");
+    public static string EventLogs => Path.Combine(Root, "eventlog");
 
     static Machine()
     {
         // Read by Mono when the registry is first used.
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+        // Where stubs/advapi32.c finds the event logs.
+        Environment.SetEnvironmentVariable("EVENTLOG_DIR", EventLogs);
         var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
         while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
             dir = dir.Parent;
@@ -78,13 +81,15 @@ static class Machine
         Sqlite(Path.Combine(ServerData, "server.db"), "CREATE TABLE CLNT_OBJECT(ID); CREATE TABLE SEQUENCE(ID); CREATE TABLE SVR_OBJECT(ID); CREATE TABLE SYNCCABINET(ID);");
         Write(Path.Combine(ClientProgram, "DocodemoCabinet.exe.config"), "<configuration />");
         Write(Path.Combine(ServerProgram, "DocodemoCabinetServer.exe.config"), "<configuration />");
+        Write(Path.Combine(EventLogs, "Application.evtx"), "ElfFile application");
+        Write(Path.Combine(EventLogs, "System.evtx"), "ElfFile system");
         Directory.CreateDirectory(Output);
     }
 
     public static void Uninstall()
     {
         Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
-        foreach (var dir in new[] { Common.InstallLogPath, ClientProgram, ServerProgram, Output })
+        foreach (var dir in new[] { Common.InstallLogPath, ClientProgram, ServerProgram, Output, EventLogs })
             if (Directory.Exists(dir))
                 Directory.Delete(dir, true);
     }
