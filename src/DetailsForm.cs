@@ -39,6 +39,7 @@ namespace DocabLogCollector
                 // is shown, or OK is always refused.
                 if (ctl.Tag is DocabLogCollector.MainForm.ProcessFilters && (ctl as CheckBox).Checked == true)
                 {
+                    DialogResult = DialogResult.OK;
                     return;
                 }
             }
@@ -46,9 +47,8 @@ namespace DocabLogCollector
             // ログが1つも選択されていない旨を表示し、FormのCloseを抑止する
             MessageBox.Show(this, "収集するログが選択されていません", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-            // btnOK carries DialogResult.OK, which would close the form after this handler;
-            // resetting it to None keeps the dialog open.
-            DialogResult = DialogResult.None;
+            // The dialog is closed with OK only above, so here it stays open. A DialogResult on
+            // btnOK would close it before this handler runs under Mono.
         }
 
         private void btnOutput_Click(object sender, EventArgs e)
@@ -232,7 +232,6 @@ namespace DocabLogCollector
             // 
             // btnOK
             // 
-            btnOK.DialogResult = DialogResult.OK;
             btnOK.Location = new Point(82, 361);
             btnOK.Name = "btnOK";
             btnOK.Size = new Size(139, 24);

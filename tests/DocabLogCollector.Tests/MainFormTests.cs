@@ -36,11 +36,17 @@ public class MainFormTests : InstalledTest
                 box.Checked = false;
             var ok = (Button)dialog.Controls["btnOK"];
             ok.PerformClick();
-            openAfterEmptyOk = dialog.Visible;
-            ((CheckBox)dialog.Controls["cbxDocabLog"]).Checked = true;
-            ((CheckBox)dialog.Controls["cbxEventLog"]).Checked = true;
-            ((TextBox)dialog.Controls["txtOutput"]).Text = Machine.Output;
-            ok.PerformClick();
+            // Next, once the dialog's own loop has run on for a while.
+            var later = new Timer { Interval = 300, Enabled = true };
+            later.Tick += (s, e) =>
+            {
+                later.Dispose();
+                openAfterEmptyOk = dialog.Visible;
+                ((CheckBox)dialog.Controls["cbxDocabLog"]).Checked = true;
+                ((CheckBox)dialog.Controls["cbxEventLog"]).Checked = true;
+                ((TextBox)dialog.Controls["txtOutput"]).Text = Machine.Output;
+                ok.PerformClick();
+            };
         });
         Assert.Equal("DocabLogCollector ログ収集ツール", title);
         Assert.Equal(Enumerable.Repeat(true, 10), shown);
@@ -110,5 +116,6 @@ public class MainFormTests : InstalledTest
         var messages = Machine.Click(form, "btnStart");
         Assert.Equal(new[] { $"エラーが発生しました。ログファイル「{Common.LogFilePath}」を確認してください。" }, messages);
         Assert.Contains("DirectoryNotFoundException", Machine.ReadLog());
+        Directory.Delete(Common.OutputPath, true);
     }
 }
