@@ -28,6 +28,17 @@ namespace DocabLogCollector
         }
 
         /// <summary>
+        /// MainForm calls this after each step's text is set. Under Mono the labels, each a window
+        /// of its own, are drawn only when pending messages are processed, and nothing processes
+        /// them while the steps run, so they are processed here.
+        /// </summary>
+        public override void Refresh()
+        {
+            base.Refresh();
+            Application.DoEvents();
+        }
+
+        /// <summary>
         /// Its Maximum and Value are set by MainForm before each run.
         /// </summary>
         internal ProgressBar pgbGeneral;
