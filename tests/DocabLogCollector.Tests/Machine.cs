@@ -110,8 +110,9 @@ static class Machine
     public static void SetAppSettings(params string[] pairs)
     {
         // Mono's RefreshSection reads nothing again, so the configuration it holds is changed.
-        var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        // Reading AppSettings first makes Mono load the program's configuration.
         Assert.NotNull(ConfigurationManager.AppSettings);
+        var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         var settings = ((Configuration)system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(system)).AppSettings.Settings;
         for (int i = 0; i < pairs.Length; i += 2)
         {
