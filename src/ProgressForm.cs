@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 namespace DocabLogCollector
@@ -29,13 +30,15 @@ namespace DocabLogCollector
 
         /// <summary>
         /// MainForm calls this after each step's text is set. Under Mono the labels, each a window
-        /// of its own, are drawn only when pending messages are processed, and nothing processes
-        /// them while the steps run, so they are processed here.
+        /// of its own, are not drawn by the form's Refresh, and what is drawn is held back until it
+        /// is flushed; so each control is updated and the drawing flushed here, without processing
+        /// other messages (clicks on the main window wait until the run ends).
         /// </summary>
         public override void Refresh()
         {
             base.Refresh();
-            Application.DoEvents();
+            foreach (Control control in Controls) control.Update();
+            using (var graphics = CreateGraphics()) graphics.Flush(FlushIntention.Sync);
         }
 
         /// <summary>
