@@ -68,6 +68,8 @@ namespace DocabLogCollector
                 if (string.IsNullOrEmpty(outDirectory))
                 {
                     outDirectory = Common.MakeOutputFolder("インストール、アップデートログ");
+                    if (outDirectory == null)
+                        return false;
                 }
                 // GetFiles already returns full paths, so Combine returns logfile as it is.
                 string sourcelog = Path.Combine(installInfoFolderPath, logfile);

@@ -97,8 +97,17 @@ namespace DocabLogCollector {
 
                 // Upload runs before download, so the proxy details written by the upload pass
                 // appear first in the report.
-                DoCheck(netcheck, upurl, "POST", id, timeout, putsize, isClient);
-                DoCheck(netcheck, dlurl, "GET", id, timeout, putsize, isClient);
+                try
+                {
+                    DoCheck(netcheck, upurl, "POST", id, timeout, putsize, isClient);
+                    DoCheck(netcheck, dlurl, "GET", id, timeout, putsize, isClient);
+                }
+                catch (UriFormatException ex)
+                {
+                    // The stored proxy address or port does not form a URL.
+                    Common.WriteLog(ex, "プロキシ設定の形式が不正です");
+                    return false;
+                }
             }
 
             return true;
@@ -224,6 +233,11 @@ namespace DocabLogCollector {
                 catch (ProtocolViolationException ex)
                 {
                     // GETメソッドにContent-Typeを指定すると出力される
+                    result = ex.ToString();
+                }
+                catch (IOException ex)
+                {
+                    // The connection dropped or timed out while a body was written or read.
                     result = ex.ToString();
                 }
 

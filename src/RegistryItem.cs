@@ -70,7 +70,8 @@ namespace DocabLogCollector
                     writer.WriteLine("[{0}\\{1}]", Registry.LocalMachine, regDocabPath);
                     foreach (RegistryEntry entry in hklmRegistries.Values)
                     {
-                        writer.WriteLine(entry);
+                        // The proxy password is masked in the file as it is in the log.
+                        writer.WriteLine("ProxyAuthenticationPassword".Equals(entry.Name) ? string.Format("{0} ({1}) = {2}", entry.Name, entry.Kind, "********") : entry.ToString());
 
                         if (isClient)
                         {
@@ -374,12 +375,12 @@ namespace DocabLogCollector
                     foreach (var subKey in subKeys)
                     {
                         writer.WriteLine("[{0}\\{1}]", Registry.LocalMachine, subKey);
-                        // GetHKLMKey returns null when a subkey cannot be opened or read, and
-                        // dereferencing it here throws. That exception ends the whole export
-                        // through the outer catch, and the file is left with only the keys written
-                        // so far.
-                        foreach (RegistryEntry entry in GetHKLMKey(subKey).Values)
-                            writer.WriteLine(entry);
+                        // GetHKLMKey returns null, after logging it, when a subkey cannot be opened
+                        // or read; that subkey then has only its header and the export goes on.
+                        var subKeyEntries = GetHKLMKey(subKey);
+                        if (subKeyEntries != null)
+                            foreach (RegistryEntry entry in subKeyEntries.Values)
+                                writer.WriteLine(entry);
                         writer.WriteLine();
                     }
 

@@ -5,7 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 public class NetworkCheckTests : InstalledTest
@@ -69,6 +71,49 @@ public class NetworkCheckTests : InstalledTest
         var report = Machine.ReadEntry(zip, "ネットワーク診断結果（クライアント）/NetworkCheck.txt");
         Assert.Equal(6, Regex.Matches(report, "結果：System.Net.WebException").Count);
         Assert.Equal(2, Regex.Matches(report, "平均：0.000秒").Count);
+    }
+
+    [Fact]
+    public void AConnectionDroppedWhileTheUploadIsWrittenFailsThatAttemptOnly()
+    {
+        // Answers before it reads the request's body, then drops the connection.
+        var listener = new TcpListener(IPAddress.Loopback, port);
+        listener.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                    using (var client = listener.AcceptSocket())
+                    {
+                        var request = "";
+                        var buffer = new byte[65536];
+                        int read;
+                        while (!request.Contains("\r\n\r\n") && (read = client.Receive(buffer)) > 0)
+                            request += Encoding.ASCII.GetString(buffer, 0, read);
+                        client.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\nxxxx"));
+                        client.Shutdown(SocketShutdown.Send);
+                        Thread.Sleep(200);
+                    }
+            }
+            catch (Exception)
+            {
+                // The listener was stopped.
+            }
+        }) { IsBackground = true }.Start();
+        // Far more than the connection holds unread.
+        Machine.SetAppSettings("NetworkPutDataSize", "16384");
+        try
+        {
+            var zip = Machine.Collect(form, "cbxNetworkCheck");
+            var report = Machine.ReadEntry(zip, "ネットワーク診断結果（クライアント）/NetworkCheck.txt");
+            Assert.Equal(3, Regex.Matches(report, "結果：System.IO.IOException").Count);
+            Assert.Equal(2, Regex.Matches(report, @"平均：\d+\.\d{3}秒").Count);
+        }
+        finally
+        {
+            listener.Stop();
+        }
     }
 
     [Fact]

@@ -31,6 +31,7 @@ public class StepTests : IDisposable
             key.SetValue("ProxyAddress", "proxy.example");
             key.SetValue("Servers", new[] { "a\"b", "c" }, RegistryValueKind.MultiString);
             key.SetValue("Key", new byte[] { 0x0a, 0xff }, RegistryValueKind.Binary);
+            key.SetValue("ProxyAuthenticationPassword", "B0npFDkty2spdfRINc+4wA==");
         }
         Common.ServerProxyAddress = "set.before";
 
@@ -40,6 +41,9 @@ public class StepTests : IDisposable
         Assert.StartsWith($@"[HKEY_LOCAL_MACHINE\{key32}]", text);
         Assert.Contains("Key (Binary) = 0a,ff", text);
         Assert.Contains("Servers (MultiString) = \"a\\\"b\",\"c\"", text);
+        Assert.Contains("ProxyAuthenticationPassword (String) = ********", text);
+        Assert.DoesNotContain("B0npFDkty2spdfRINc+4wA==", text);
+        Assert.Equal("B0npFDkty2spdfRINc+4wA==", Common.ServerDocabProxyAuthenticationPassword);
         Assert.Equal("2", Common.ServerProxyUserMode);
         Assert.Equal("set.before", Common.ServerProxyAddress);
         Assert.Null(Common.ProxyUserMode);
@@ -47,6 +51,14 @@ public class StepTests : IDisposable
         Registry.LocalMachine.DeleteSubKeyTree(key32);
         Assert.False(RegistryItem.ExportDocabSettings(false));
         Assert.Contains($@"'HKEY_LOCAL_MACHINE\{key32}'が見つかりません", Machine.ReadLog());
+    }
+
+    [Fact]
+    public void InstallLogsFailWhenTheirOutputFolderCannotBeMade()
+    {
+        File.WriteAllText(Path.Combine(Common.OutputPath, "インストール、アップデートログ"), "");
+        Assert.False(LocalFile.CollectInstallLogs());
+        Assert.Contains("出力フォルダ'インストール、アップデートログ'の作成に失敗しました", Machine.ReadLog());
     }
 
     [Fact]
