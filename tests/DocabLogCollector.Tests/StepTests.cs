@@ -25,13 +25,14 @@ public class StepTests : IDisposable
         Assert.True(Common.x64Arch);
         Registry.LocalMachine.DeleteSubKeyTree(Machine.ServerKey);
         var key32 = @"SOFTWARE\Wow6432Node\IXLARIO CORPORATION\DocodemoCabinetServer";
+        var storedPassword = "B0npFDkty2spdfRINc+4wA==";
         using (var key = Registry.LocalMachine.CreateSubKey(key32))
         {
             key.SetValue("ProxyUserMode", 2, RegistryValueKind.DWord);
             key.SetValue("ProxyAddress", "proxy.example");
             key.SetValue("Servers", new[] { "a\"b", "c" }, RegistryValueKind.MultiString);
             key.SetValue("Key", new byte[] { 0x0a, 0xff }, RegistryValueKind.Binary);
-            key.SetValue("ProxyAuthenticationPassword", "B0npFDkty2spdfRINc+4wA==");
+            key.SetValue("ProxyAuthenticationPassword", storedPassword);
         }
         Common.ServerProxyAddress = "set.before";
 
@@ -42,8 +43,8 @@ public class StepTests : IDisposable
         Assert.Contains("Key (Binary) = 0a,ff", text);
         Assert.Contains("Servers (MultiString) = \"a\\\"b\",\"c\"", text);
         Assert.Contains("ProxyAuthenticationPassword (String) = ********", text);
-        Assert.DoesNotContain("B0npFDkty2spdfRINc+4wA==", text);
-        Assert.Equal("B0npFDkty2spdfRINc+4wA==", Common.ServerDocabProxyAuthenticationPassword);
+        Assert.DoesNotContain(storedPassword, text);
+        Assert.Equal(storedPassword, Common.ServerDocabProxyAuthenticationPassword);
         Assert.Equal("2", Common.ServerProxyUserMode);
         Assert.Equal("set.before", Common.ServerProxyAddress);
         Assert.Null(Common.ProxyUserMode);
