@@ -50,9 +50,9 @@ namespace DocabLogCollector
                 tables = new string[] { "CLNT_OBJECT", "SEQUENCE", "SVR_OBJECT", "SYNCCABINET" };
             }
             LocalFile.CollectDBFilesForCheck(isClient);
-            // チェック対象Prama
-            var pramaNames = new string[] { "integrity_check", "cache_size", "default_cache_size", "synchronous" };
-            var tWTables = new string[] { "ACCOUNT" };
+            // チェック対象Pragma
+            var pragmaNames = new string[] { "integrity_check", "cache_size", "default_cache_size", "synchronous" };
+            var accountTables = new string[] { "ACCOUNT" };
             bool ret = true;
 
             // The list is taken once before the loop; the existence check below still skips a file
@@ -92,7 +92,7 @@ namespace DocabLogCollector
                                     ret &= ReadTable(dbcheck, conn, "SELECT * FROM account");
                                     dbcheck.WriteLine("----------------------------------------");
                                 }
-                                foreach (var param in pramaNames)
+                                foreach (var param in pragmaNames)
                                 {
                                     ret &= ReadTable(dbcheck, conn, $"PRAGMA {param}");
                                 }
@@ -100,7 +100,7 @@ namespace DocabLogCollector
                                 string[] checks;
                                 if (file.ToLower().Contains("account"))
                                 {
-                                    checks = tWTables;
+                                    checks = accountTables;
                                 }
                                 else
                                 {
