@@ -71,11 +71,9 @@ namespace DocabLogCollector
                     if (outDirectory == null)
                         return false;
                 }
-                // GetFiles already returns full paths, so Combine returns logfile as it is.
-                string sourcelog = Path.Combine(installInfoFolderPath, logfile);
                 // &= does not short-circuit, so every file is still copied after a failure, and
                 // ret ends up false if any copy failed.
-                ret &= CollectFile(sourcelog, outDirectory);
+                ret &= CollectFile(logfile, outDirectory);
             }
 
             return ret;

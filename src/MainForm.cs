@@ -281,8 +281,7 @@ namespace DocabLogCollector
                     if (clientInstallCheck)
                     {
                         Common.WriteStartLog("シェル拡張の登録");
-                        var exists = ExistDocabShellExtRegistryKey();
-                        Common.WriteEndLog("シェル拡張の登録", exists);
+                        Common.WriteEndLog("シェル拡張の登録", ExistDocabShellExtRegistryKey());
                     }
 
                     // ZIPファイルを作成する
