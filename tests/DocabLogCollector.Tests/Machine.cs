@@ -29,6 +29,8 @@ static class Machine
     public static string ServerProgram => Path.Combine(Root, "server");
     public static string Output => Path.Combine(Root, "output");
     public static string EventLogs => Path.Combine(Root, "eventlog");
+    /// <summary>"秘密secret", stored as the application stores a proxy password.</summary>
+    public const string StoredPassword = "B0npFDkty2spdfRINc+4wA==";
 
     static Machine()
     {

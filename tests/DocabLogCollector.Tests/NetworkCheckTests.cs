@@ -12,9 +12,6 @@ using Xunit;
 
 public class NetworkCheckTests : InstalledTest
 {
-    /// <summary>"秘密secret", stored as the application stores a proxy password.</summary>
-    private const string StoredPassword = "B0npFDkty2spdfRINc+4wA==";
-
     private readonly int port;
     private Process server;
 
@@ -129,9 +126,9 @@ public class NetworkCheckTests : InstalledTest
             key.SetValue("ProxyPort", port.ToString());
             key.SetValue("ProxyAuthenticationRequired", 1, RegistryValueKind.DWord);
             key.SetValue("ProxyAuthenticationAccount", "proxyuser");
-            key.SetValue("ProxyAuthenticationPassword", StoredPassword);
+            key.SetValue("ProxyAuthenticationPassword", Machine.StoredPassword);
         }
-        Assert.Equal("秘密secret", Common.DecryptRijndael(StoredPassword));
+        Assert.Equal("秘密secret", Common.DecryptRijndael(Machine.StoredPassword));
 
         var zip = Machine.Collect(form, "cbxNetworkCheck");
         var report = Machine.ReadEntry(zip, "ネットワーク診断結果（クライアント）/NetworkCheck.txt");

@@ -25,14 +25,13 @@ public class StepTests : IDisposable
         Assert.True(Common.x64Arch);
         Registry.LocalMachine.DeleteSubKeyTree(Machine.ServerKey);
         var key32 = @"SOFTWARE\Wow6432Node\IXLARIO CORPORATION\DocodemoCabinetServer";
-        var storedPassword = "B0npFDkty2spdfRINc+4wA==";
         using (var key = Registry.LocalMachine.CreateSubKey(key32))
         {
             key.SetValue("ProxyUserMode", 2, RegistryValueKind.DWord);
             key.SetValue("ProxyAddress", "proxy.example");
             key.SetValue("Servers", new[] { "a\"b", "c" }, RegistryValueKind.MultiString);
             key.SetValue("Key", new byte[] { 0x0a, 0xff }, RegistryValueKind.Binary);
-            key.SetValue("ProxyAuthenticationPassword", storedPassword);
+            key.SetValue("ProxyAuthenticationPassword", Machine.StoredPassword);
         }
         Common.ServerProxyAddress = "set.before";
 
@@ -43,8 +42,8 @@ public class StepTests : IDisposable
         Assert.Contains("Key (Binary) = 0a,ff", text);
         Assert.Contains("Servers (MultiString) = \"a\\\"b\",\"c\"", text);
         Assert.Contains("ProxyAuthenticationPassword (String) = ********", text);
-        Assert.DoesNotContain(storedPassword, text);
-        Assert.Equal(storedPassword, Common.ServerDocabProxyAuthenticationPassword);
+        Assert.DoesNotContain(Machine.StoredPassword, text);
+        Assert.Equal(Machine.StoredPassword, Common.ServerDocabProxyAuthenticationPassword);
         Assert.Equal("2", Common.ServerProxyUserMode);
         Assert.Equal("set.before", Common.ServerProxyAddress);
         Assert.Null(Common.ProxyUserMode);
